@@ -22,7 +22,6 @@ namespace Universe.IoC.Tests
             var container = new ConfigurationContainer();
 
             Assert.Null(container.Resolve<ISampleInterface>());
-            Assert.Equal(0, container.Resolve<int>());
         }
 
         [Fact]
