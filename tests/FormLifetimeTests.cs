@@ -34,10 +34,8 @@ namespace Universe.IoC.Tests
             }
         }
 
-        [Fact]
-        public void OnDisposingForm_RunsOnceWhenTheFormIsDisposed()
+        static int CleanupRunsWhenDisposing(Form form)
         {
-            var form = new DesignerForm();
             var button = new Button();
             form.Controls.Add(button);
             var runs = 0;
@@ -46,7 +44,13 @@ namespace Universe.IoC.Tests
 
             form.Dispose();
 
-            Assert.Equal(1, runs);
+            return runs;
+        }
+
+        [Fact]
+        public void OnDisposingForm_RunsOnceWhenTheFormIsDisposed()
+        {
+            Assert.Equal(1, CleanupRunsWhenDisposing(new DesignerForm()));
         }
 
         [Fact]
@@ -69,16 +73,7 @@ namespace Universe.IoC.Tests
         [Fact]
         public void OnDisposingForm_WithNoComponentsField_DoesNothing()
         {
-            var form = new Form();
-            var button = new Button();
-            form.Controls.Add(button);
-            var runs = 0;
-            button.OnDisposingForm(() => runs++);
-            form.Show();
-
-            form.Dispose();
-
-            Assert.Equal(0, runs);
+            Assert.Equal(0, CleanupRunsWhenDisposing(new Form()));
         }
 
         [Fact]
