@@ -106,16 +106,12 @@ namespace Universe.IoC
 
         public static void OnDisposingForm(this Control control, Action action)
         {
-            var action1 = new DisposingCode(action);
-
-            AddComponentToControlOwner(control, action1);
+            AddComponentToControlOwner(control, new DisposingCode(action));
         }
 
         public static void RegisterDisposable(this Control control, IDisposable disposable)
         {
-            var action = new DisposableComponent(disposable);
-
-            AddComponentToControlOwner(control, action);
+            AddComponentToControlOwner(control, new DisposableComponent(disposable));
         }
 
         /// <summary>
