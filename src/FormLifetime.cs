@@ -164,14 +164,14 @@ namespace Universe.IoC
 
             // Walks from the control up through its parents and stops at the first non-null
             // components field.
-            for (var i = control; i != null; i = i.Parent)
+            for (var current = control; current != null; current = current.Parent)
             {
                 // Relies on the designer-generated private field named "components"; controls
                 // without it are skipped.
-                var fieldInfo = i.GetType().GetField("components", BindingFlags.GetField | BindingFlags.Instance | BindingFlags.NonPublic);
+                var fieldInfo = current.GetType().GetField("components", BindingFlags.GetField | BindingFlags.Instance | BindingFlags.NonPublic);
                 if (fieldInfo != null)
                 {
-                    container = fieldInfo.GetValue(i) as IContainer;
+                    container = fieldInfo.GetValue(current) as IContainer;
                     if (container != null)
                         break;
                 }
