@@ -92,16 +92,16 @@ namespace Universe.IoC
                 // not-registered path and a throwing factory.
                 _stack.Push(typeof(TContract));
 
-                Delegate _delegate;
+                Delegate factory;
 
-                if (!repository.TryGetValue(typeof(TContract), out _delegate))
+                if (!repository.TryGetValue(typeof(TContract), out factory))
                 {
                     result = default(TContract);
                     return false;
                 }
 
                 // Safe cast, since Register stores a factory only under its own type argument.
-                var func = (Func<TContract>)_delegate;
+                var func = (Func<TContract>)factory;
 
                 result = func();
                 return true;
